@@ -1,0 +1,6 @@
+using System;
+
+public static class EventBus
+{
+    public static Action<Interactable> onTakeRitualObject;
+}
