@@ -106,12 +106,12 @@ public class Story : MonoBehaviour
 
         StartTalk();
 
-        string idxClear = string.Empty;
+        string questToClear = string.Empty;
         if(obj.nameObject == "Спички" || obj.nameObject == "Matches")
         {
             yield return SetDialogueText(Liza, isRusLanguage ? "Этими спичками мы сможем зажечь свечи." : "We can light the candles with these matches.");
             gm.ShowTextInfo(isRusLanguage ? "Лиза взяла спички..." : "Lisa took the matches...");
-            idxClear = obj.nameObject;
+            questToClear = obj.nameObject;
         }
         else if(obj.nameObject == "Наша с Лизой фотография" || obj.nameObject == "A photo of Lisa and me")
         {
@@ -119,24 +119,24 @@ public class Story : MonoBehaviour
             yield return SetDialogueText(myName, isRusLanguage ? "Да, но почему-то воспоминания какие-то смутные... Я не помню как именно мы сделали эту фотографию... всё как в тумане..." : "Yes, but my memories are a bit vague... I can’t recall exactly how we got this picture... It’s all so like in a fog...");
             yield return SetDialogueText(Liza, isRusLanguage ? "Ничего страшного. В любом случае, это всё в прошлом." : "It’s all right. Anyway, it’s all in the past.");
             gm.ShowTextInfo(isRusLanguage ? "Лиза взяла фотографию..." : "Lisa took the photo…");
-            idxClear = obj.nameObject;
+            questToClear = obj.nameObject;
         }
         else if(obj.nameObject == "Выдвижной ящик" || obj.nameObject == "Drawer")
         {
             yield return SetDialogueText(Liza, isRusLanguage ? "О, посмотри, здесь как раз 5 свечей. То, что надо." : "Oh, look, there are exactly five candles here. Just what we need.");
             gm.ShowTextInfo(isRusLanguage ? "Лиза взяла свечи..." : "Lisa took the candles...");
-            idxClear = isRusLanguage ? "Свечи" : "Candles";
+            questToClear = isRusLanguage ? "Свечи" : "Candles";
         }
         else if(obj.nameObject == "Пустая коробка" || obj.nameObject == "Empty box")
         {
             yield return SetDialogueText(Liza, isRusLanguage ? "О да, эта коробка как раз то, что нужно." : "Oh yeah, this box is just right!");
             gm.ShowTextInfo(isRusLanguage ? "Лиза взяла пустую коробку..." : "Lisa took the empty box...");
-            idxClear = obj.nameObject;
+            questToClear = obj.nameObject;
         }
         
         foreach (var quest in questsText)
         {
-            if(quest.text == idxClear)
+            if(quest.text == questToClear)
             {
                 quest.text = string.Empty;
                 break;
