@@ -367,7 +367,7 @@ public class Story : MonoBehaviour
         yield return SetDialogueText(Liza, isRusLanguage ? "Хм... Здесь написано, что нам нужны свечи, пустая коробка и наша с тобой фотография... ну и спички, конечно же, для разжигания свечей. Давай найдём всё необходимое?" : "Hmm... So it says we need candles, an empty box, and our photo... oh, and matches, obviously, to light the candles. Let's find all that stuff?");
 
 
-        yield return ExitTalk();;
+        yield return ExitTalk();
 
         questsText[0].text = isRusLanguage ? "Свечи" : "Candles";
         questsText[1].text = isRusLanguage ? "Наша с Лизой фотография" : "A photo of Lisa and me";
@@ -749,9 +749,6 @@ public class Story : MonoBehaviour
         Color originalColor = originalText.color;
         float startAlpha = originalColor.a;
         float timeElapsed = 0f;
-
-        Color startColor = new Color(originalColor.r, originalColor.g, originalColor.b, startAlpha);
-        Color targetColor = new Color(originalColor.r, originalColor.g, originalColor.b, endAlpha);
 
         while (timeElapsed < duration)
         {
