@@ -6,24 +6,24 @@ public class Drawer : Interactable
     [SerializeField] float openSpeed = 2f;
 
     private Vector3 closedPosition;
-    private Vector3 targetPositon;
+    private Vector3 targetPosition;
     private bool isOpen = false;
     private bool isMoving = false;
 
     void Start()
     {
         closedPosition = transform.localPosition;
-        targetPositon = closedPosition;
+        targetPosition = closedPosition;
     }
 
     void Update()
     {
         if (isMoving)
         {
-            transform.localPosition = Vector3.MoveTowards(transform.localPosition, targetPositon, openSpeed * Time.deltaTime);
-            if (Vector3.Distance(transform.localPosition, targetPositon) < 0.01f)
+            transform.localPosition = Vector3.MoveTowards(transform.localPosition, targetPosition, openSpeed * Time.deltaTime);
+            if (Vector3.Distance(transform.localPosition, targetPosition) < 0.01f)
             {
-                transform.localPosition = targetPositon;
+                transform.localPosition = targetPosition;
                 isMoving = false;
             }
         }
@@ -41,12 +41,12 @@ public class Drawer : Interactable
             return;
         if (isOpen)
         {
-            targetPositon = closedPosition;
+            targetPosition = closedPosition;
             isOpen = false;
         }
         else
         {
-            targetPositon = new Vector3(transform.localPosition.x + -openPosition, transform.localPosition.y, transform.localPosition.z);
+            targetPosition = new Vector3(transform.localPosition.x - openPosition, transform.localPosition.y, transform.localPosition.z);
             isOpen = true;
         }
 
