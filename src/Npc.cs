@@ -91,7 +91,7 @@ public class Npc : Interactable
         }
     }
 
-    public IEnumerator NpcMoveToPointWithRotate(Interactable targetInteraction, string animbBoolName = null)
+    public IEnumerator NpcMoveToPointWithRotate(Interactable targetInteraction, string animBoolName = null)
     {
         yield return null;
 
@@ -128,9 +128,9 @@ public class Npc : Interactable
                 // Поворачиваем объект непосредственно к целевой точке
                 agent.transform.rotation = Quaternion.LookRotation(direction);
 
-                if (animbBoolName != null)
+                if (animBoolName != null)
                 {
-                    SetAnim(animbBoolName);
+                    SetAnim(animBoolName);
                 }
                 break;
             }
