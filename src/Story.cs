@@ -357,7 +357,7 @@ public class Story : MonoBehaviour
 
         var ritual = ritualPlace as RitualPlace;
         yield return Liza.NpcMoveToPointWithRotate(ritualPlace, "isUsingRitual");
-        ritual.allObjects[0].gameObject.SetActive(true);
+        ritual.allObjects[0].SetActive(true);
 
 
         yield return new WaitForSeconds(7f);

@@ -51,7 +51,6 @@ namespace UnityEngine
 
         public string name { get; set; }
         public Transform transform { get; }
-        public GameObject gameObject => this;
         public bool activeSelf { get; private set; } = true;
         public void SetActive(bool value) => activeSelf = value;
 
